@@ -1,0 +1,8 @@
+namespace Codriver
+{
+  public class NotesCalled
+  {
+    public double ElapsedDistance;
+    public string[] Notes;
+  }
+}
