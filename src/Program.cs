@@ -321,7 +321,7 @@ namespace Codriver
             {
                 // A folder named like "VoiceXX" yields the language "XX" once the five characters
                 // of "Voice" are removed.
-                var split = directory.Split('\\');
+                var split = directory.Split('\\', '/');
                 if (split[split.Length - 1].StartsWith(@"Voice"))
                 {
                     var lang = split[split.Length - 1].Remove(0,5);
@@ -332,7 +332,7 @@ namespace Codriver
             List<string> voiceInstalled = new List<string>();
             foreach (var dir in System.IO.Directory.EnumerateDirectories(Directory.GetInstall()))
             {
-                var split = dir.Split('\\');
+                var split = dir.Split('\\', '/');
                 if (split[split.Length - 1].StartsWith(@"Voice"))
                 {
                     var lang = split[split.Length - 1].Remove(0, 5);
@@ -353,7 +353,7 @@ namespace Codriver
 
                         foreach (var file in System.IO.Directory.EnumerateFiles(Directory.GetInstall() + "Voice" + language + ""))
                         {
-                            var split = file.Split('\\');
+                            var split = file.Split('\\', '/');
                             var filename = split[split.Length - 1];
                             // File.Copy does not overwrite, so a file already present throws. The
                             // error is shown and the remaining languages are still processed.

@@ -741,10 +741,10 @@ namespace Codriver
             for (var i = -range; i <= range; i++)
             {
                 var sigma = ComputeSigma(start, end, delta + i, fastLineCurvatureData);
-                if (sigma > bestSigma)
+                if (sigma > bestSigma || (sigma == bestSigma && Math.Abs(i) < Math.Abs(bestDelta)))
                 {
-                    // The comparison is strict, so among equal scores the most negative shift
-                    // wins.
+                    // Among equal scores the smallest shift wins: the score counts only signs, so
+                    // many shifts tie, and the most negative one would move every corner away.
                     bestSigma = sigma;
                     bestDelta = i;
                 }

@@ -113,7 +113,7 @@ namespace Codriver
 
 				reader.Close();
 
-				string[] folders = wavFile.Split('\\');
+				string[] folders = wavFile.Split('\\', '/');
 				string filename = folders[folders.Length - 1];
 				string[] extensions = filename.Split('.');
 				// Key is the file name up to its first dot, so two files differing only after a

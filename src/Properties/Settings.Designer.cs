@@ -12,5 +12,14 @@ namespace Codriver.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("/tmp/assettocorsa/")]
+        public string AssettoCorsaFolder {
+            get {
+                return ((string)(this["AssettoCorsaFolder"]));
+            }
+        }
     }
 }
