@@ -47,6 +47,7 @@ namespace Codriver
             }
 
             _firstLine = _notesDataset.NotesData.NotesLines.FindIndex(line => line.EntryElapsedDistance >= elapsedDistance);
+            // Mono raises CellValueChanged for the rows added above.
             _isChanged = false;
         }
 
@@ -131,6 +132,15 @@ namespace Codriver
             {
                 Save();
             }
+        }
+
+        /// <summary>
+        /// Hides the window before it is destroyed: under Mono the destroy reaches the X server
+        /// only with a later call on the display, which the program's threads may never make.
+        /// </summary>
+        private void Editor_FormClosed(object sender, FormClosedEventArgs e)
+        {
+            Hide();
         }
     }
 }
