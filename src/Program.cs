@@ -1390,7 +1390,7 @@ namespace Codriver
                                 _onFirstBestTime = false;
                                 BestTime.Open(Directory.GetDocuments(), "BestTimes.db");
                             }
-                            _bestTime = BestTime.SelectBestTime(_track, _carModel);
+                            _bestTime = BestTime.SelectBestTime(_trackConfiguration != "" ? _track + " " + _trackConfiguration : _track, _carModel);
                             // A record whose Track is "none" means no time is stored for this
                             // track and car. Minutes, seconds and tenths are shown without hours.
                             if (_bestTime.Track != "none")

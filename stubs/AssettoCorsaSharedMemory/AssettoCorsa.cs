@@ -62,9 +62,9 @@ namespace AssettoCorsaSharedMemory
         public int GraphicsInterval;
 
         /// <summary>
-        /// Timers of the three pages.
+        /// True while the page threads run.
         /// </summary>
-        private Timer[] _timers;
+        private volatile bool _isRunning;
 
         /// <summary>
         /// Raised with the static page.
@@ -86,24 +86,22 @@ namespace AssettoCorsaSharedMemory
         /// </summary>
         public void Start()
         {
-            _timers = new[]
+            _isRunning = true;
+            Run(StaticInfoInterval, () =>
             {
-                new Timer(state =>
-                {
-                    var page = Read("acpmf_static", typeof(StaticInfo));
-                    if (page != null && StaticInfoUpdated != null) StaticInfoUpdated(this, new StaticInfoEventArgs { StaticInfo = (StaticInfo)page });
-                }, null, StaticInfoInterval, StaticInfoInterval),
-                new Timer(state =>
-                {
-                    var page = Read("acpmf_physics", typeof(Physics));
-                    if (page != null && PhysicsUpdated != null) PhysicsUpdated(this, new PhysicsEventArgs { Physics = (Physics)page });
-                }, null, PhysicsInterval, PhysicsInterval),
-                new Timer(state =>
-                {
-                    var page = Read("acpmf_graphics", typeof(Graphics));
-                    if (page != null && GraphicsUpdated != null) GraphicsUpdated(this, new GraphicsEventArgs { Graphics = (Graphics)page });
-                }, null, GraphicsInterval, GraphicsInterval),
-            };
+                var page = Read("acpmf_static", typeof(StaticInfo));
+                if (page != null && StaticInfoUpdated != null) StaticInfoUpdated(this, new StaticInfoEventArgs { StaticInfo = (StaticInfo)page });
+            });
+            Run(PhysicsInterval, () =>
+            {
+                var page = Read("acpmf_physics", typeof(Physics));
+                if (page != null && PhysicsUpdated != null) PhysicsUpdated(this, new PhysicsEventArgs { Physics = (Physics)page });
+            });
+            Run(GraphicsInterval, () =>
+            {
+                var page = Read("acpmf_graphics", typeof(Graphics));
+                if (page != null && GraphicsUpdated != null) GraphicsUpdated(this, new GraphicsEventArgs { Graphics = (Graphics)page });
+            });
         }
 
         /// <summary>
@@ -111,10 +109,25 @@ namespace AssettoCorsaSharedMemory
         /// </summary>
         public void Stop()
         {
-            foreach (var timer in _timers)
+            _isRunning = false;
+        }
+
+        /// <summary>
+        /// Reads one page at its interval on a thread of its own, so a handler waiting on the
+        /// program's lock holds no pool thread.
+        /// </summary>
+        /// <param name="interval">Interval in ms.</param>
+        /// <param name="read">Reads the page and raises its event.</param>
+        private void Run(int interval, Action read)
+        {
+            new Thread(() =>
             {
-                timer.Dispose();
-            }
+                while (_isRunning)
+                {
+                    Thread.Sleep(interval);
+                    read();
+                }
+            }) { IsBackground = true }.Start();
         }
 
         /// <summary>
