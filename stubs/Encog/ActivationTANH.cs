@@ -13,7 +13,7 @@ namespace Encog.Engine.Network.Activation
         /// Applies the activation to each value.
         /// </summary>
         /// <param name="values">Values, changed in place.</param>
-        public void ActivationFunction(double[] values)
+        internal void ActivationFunction(double[] values)
         {
             for (var i = 0; i < values.Length; i++)
             {

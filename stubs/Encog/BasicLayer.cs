@@ -13,17 +13,17 @@ namespace Encog.Neural.Networks.Layers
         /// <summary>
         /// The activation of the layer's neurons.
         /// </summary>
-        public readonly ActivationTANH Activation;
+        internal readonly ActivationTANH Activation;
 
         /// <summary>
         /// Feeds a bias neuron to the next layer.
         /// </summary>
-        public readonly bool HasBias;
+        internal readonly bool HasBias;
 
         /// <summary>
         /// The neuron count.
         /// </summary>
-        public readonly int NeuronCount;
+        internal readonly int NeuronCount;
 
         /// <summary>
         /// Initializes a new instance of the BasicLayer class.

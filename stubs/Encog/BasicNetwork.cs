@@ -134,7 +134,7 @@ namespace Encog.Neural.Networks
         /// Initializes a new instance of the NeuralStructure class.
         /// </summary>
         /// <param name="network">Network.</param>
-        public NeuralStructure(BasicNetwork network)
+        internal NeuralStructure(BasicNetwork network)
         {
             _network = network;
         }

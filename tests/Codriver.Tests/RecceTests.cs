@@ -134,13 +134,16 @@ namespace Codriver.Tests
             var panel = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)) { Client = { ReceiveTimeout = 1000 } };
             var acConnect = new AcConnect();
             acConnect.Open("localhost", ((IPEndPoint)panel.Client.LocalEndPoint).Port, 0);
-            var program = Type.GetType("Codriver.Program, Codriver");
-            var messageBox = Type.GetType("Codriver.MessageBoxPy, Codriver");
+            var programConnect = Type.GetType("Codriver.Program, Codriver").GetField("AcConnect");
+            var programAcConnect = programConnect.GetValue(null);
+            // MessageBoxPy makes its two labels once, on the connection of its first message.
+            var labels = new[] { "_labelMessageBox", "_labelText" }.Select(name => Type.GetType("Codriver.MessageBoxPy, Codriver").GetField(name, BindingFlags.NonPublic | BindingFlags.Static)).ToArray();
+            var labelValues = labels.Select(label => label.GetValue(null)).ToArray();
             try
             {
                 folder.SetValue(settings, game + Path.DirectorySeparatorChar, new object[] { "AssettoCorsaFolder" });
-                program.GetField("AcConnect").SetValue(null, acConnect);
-                messageBox.GetField("_labelMessageBox", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+                programConnect.SetValue(null, acConnect);
+                labels[0].SetValue(null, null);
 
                 var lines = DoRecce(track, route, true).NotesData.NotesLines;
 
@@ -167,8 +170,9 @@ namespace Codriver.Tests
             }
             finally
             {
-                messageBox.GetField("_labelMessageBox", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-                program.GetField("AcConnect").SetValue(null, null);
+                labels[0].SetValue(null, labelValues[0]);
+                labels[1].SetValue(null, labelValues[1]);
+                programConnect.SetValue(null, programAcConnect);
                 folder.SetValue(settings, gameFolder, new object[] { "AssettoCorsaFolder" });
                 acConnect.Close();
                 panel.Close();
