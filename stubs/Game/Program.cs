@@ -40,6 +40,7 @@ namespace Game
             Telemetry.Start();
             _udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 11367));
             new Thread(Receive) { IsBackground = true }.Start();
+            Console.WriteLine("listening on 11367, events to 11366");
             // Pings while the status is replay, every 100 ms
             var ping = new Timer(_ =>
             {

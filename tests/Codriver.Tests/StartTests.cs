@@ -22,9 +22,11 @@ namespace Codriver.Tests
             var acs = Path.Combine(folder, "acs");
             File.Copy("/proc/self/exe", acs);
             var game = new Process { StartInfo = new ProcessStartInfo(acs, "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Game.exe") + "\"") { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true } };
+            var listening = new ManualResetEventSlim();
             var ready = new ManualResetEventSlim();
             game.OutputDataReceived += (sender, e) =>
             {
+                if (e.Data != null && e.Data.StartsWith("listening")) listening.Set();
                 if (e.Data != null && e.Data.Contains("control=labelDisplay text=<READY>")) ready.Set();
             };
             Exception error = null;
@@ -43,8 +45,9 @@ namespace Codriver.Tests
             game.BeginOutputReadLine();
             try
             {
+                Assert.True(listening.Wait(TimeSpan.FromSeconds(30)));
                 main.Start();
-                Assert.True(ready.Wait(TimeSpan.FromSeconds(60)));
+                Assert.True(ready.Wait(TimeSpan.FromSeconds(30)));
                 var settings = new DataDirectory().GetDocuments() + "Settings.xml";
                 File.Delete(settings);
                 game.StandardInput.WriteLine("quit");
