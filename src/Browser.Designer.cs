@@ -36,6 +36,7 @@ namespace Codriver
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "Codriver for A.C";
             this.TopMost = true;
+            this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.Browser_FormClosed);
             this.ResumeLayout(false);
 
         }
