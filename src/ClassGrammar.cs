@@ -39,7 +39,7 @@ namespace Codriver
         /// </summary>
         public static bool Load(Grammar grammar, string language)
         {
-            System.IO.FileStream fs;
+            System.IO.FileStream fs = null;
 
             // The working copy in the grammar directory is seeded from the install directory only
             // when it is missing. An existing file is never overwritten, so local edits survive.
@@ -68,7 +68,7 @@ namespace Codriver
                 grammar.Rules = rulesgrammar.Rules;
                 fs.Close();
             }
-            catch (Exception e) { return false; }
+            catch (Exception e) { if (fs != null) fs.Close(); return false; }
 
 
             // The directory string is used as a prefix with no separator added. For language "en"
@@ -92,7 +92,7 @@ namespace Codriver
 
                 fs.Close();
             }
-            catch (Exception e) { return false; }
+            catch (Exception e) { if (fs != null) fs.Close(); return false; }
 
             // The new glossaries are appended after the existing ones. With 1 existing and 2
             // loaded, the array grows to 3 and the new ones land at indexes 1 and 2.
@@ -283,8 +283,10 @@ namespace Codriver
                                                                 {
                                                                     try
                                                                     {
+                                                                        // Looked up first, so a missing comment adds no entry.
+                                                                        string comment = CommentDictionary[term];
                                                                         Array.Resize(ref notes, notes.Length + 1);
-                                                                        notes[notes.Length - 1] = CommentDictionary[term];
+                                                                        notes[notes.Length - 1] = comment;
                                                                     }
                                                                     catch (Exception) { }
                                                                 }
@@ -294,8 +296,10 @@ namespace Codriver
                                                                 {
                                                                     try
                                                                     {
+                                                                        // Looked up first, so a missing comment adds no entry.
+                                                                        string comment = CommentDictionary[term];
                                                                         Array.Resize(ref notes, notes.Length + 1);
-                                                                        notes[notes.Length - 1] = CommentDictionary[term];
+                                                                        notes[notes.Length - 1] = comment;
                                                                     }
                                                                     catch (Exception) { }
                                                                 }
@@ -315,8 +319,8 @@ namespace Codriver
                                                                 note += SeverityDictionary[noteLine.Severity];
                                                                 break;
                                                             case "$distance":
-                                                                if (note != "") note += "_";
                                                                 if (distance == Distance.None) { break; }
+                                                                if (note != "") note += "_";
                                                                 note += DistanceDictionary[distance];
                                                                 break;
                                                             case "$cornerLength":
@@ -392,9 +396,9 @@ namespace Codriver
 
             foreach (Rule rule in grammar.Rules)
             {
-                // Only rules with exactly this mode are expanded here. Rules with NotesMode None
-                // are skipped, although GenerateNotes treats None as matching any mode.
-                if (rule.NotesMode == notesMode)
+                // Rules with this mode are expanded here, and those with NotesMode None, which
+                // GenerateNotes treats as matching any mode.
+                if (rule.NotesMode == notesMode || rule.NotesMode == NotesMode.None)
                 {
                     string[] ruleGens = rule.Gen.Split(',');
 
@@ -486,7 +490,7 @@ namespace Codriver
                     break;
                 case "$cornerLength":
                     if (rule.CornerLength != CornerLength.None)
-                        terms.AddRange(nextTerms.Select<string, string>(pTerm => { return rule.CornerLength + " " + pTerm; }));
+                        terms.AddRange(nextTerms.Select<string, string>(pTerm => { return Grammar.CornerLengthDictionary[rule.CornerLength] + " " + pTerm; }));
                     else
                         foreach (KeyValuePair<CornerLength, string> term in Grammar.CornerLengthDictionary)
                         {
@@ -495,7 +499,7 @@ namespace Codriver
                     break;
                 case "$cornerProfile":
                     if (rule.CornerProfile != CornerProfile.None)
-                        terms.AddRange(nextTerms.Select<string, string>(pTerm => { return rule.CornerProfile + " " + pTerm; }));
+                        terms.AddRange(nextTerms.Select<string, string>(pTerm => { return Grammar.CornerProfileDictionary[rule.CornerProfile] + " " + pTerm; }));
                     else
                         foreach (KeyValuePair<CornerProfile, string> term in Grammar.CornerProfileDictionary)
                         {

@@ -81,6 +81,37 @@ namespace Codriver.Tests
             Assert.Equal(lexicon.Keys.Concat(new[] { "pause.wav" }).OrderBy(n => n), shipped.OrderBy(n => n));
         }
 
+        /// <summary>
+        /// Each note that GenerateNotes gives for rules of no notes mode names a clip that
+        /// GenerateVoiceFiles lists: with a fixed profile or length, no distance, and a comment
+        /// missing from the glossary.
+        /// </summary>
+        [Fact]
+        public void EveryNoteOfTheRulesHasAClip()
+        {
+            var grammar = new Grammar();
+            Assert.True(Grammar.Load(grammar, "en"));
+            grammar.Rules = new[]
+            {
+                new Rule { Direction = Direction.Right, Gen = "$direction+$distance" },
+                new Rule { CornerProfile = CornerProfile.Opens, Gen = "$direction+$cornerProfile" },
+                new Rule { CornerLength = CornerLength.Long, Gen = "$commentsBefore,$severity+$cornerLength" },
+            };
+            Grammar.CreateTerminology(grammar, "en", NotesMode.DESC);
+            var lexicon = new Dictionary<string, string>();
+            Grammar.GenerateVoiceFiles(lexicon, grammar, NotesMode.DESC);
+
+            var notes = new string[0];
+            Grammar.GenerateNotes(ref notes, grammar, NotesMode.DESC, new NotesLine { Direction = Direction.Right }, Distance.None, "en", Direction.Right);
+            Grammar.GenerateNotes(ref notes, grammar, NotesMode.DESC, new NotesLine { Direction = Direction.Left, CornerProfile = CornerProfile.Opens }, Distance.D100, "en", Direction.Left);
+            var commented = new NotesLine { Direction = Direction.Left, Severity = Severity.Kay, CornerLength = CornerLength.Long };
+            commented.CommentsBefore.Comment = new[] { "caution", "nosuchcomment" };
+            Grammar.GenerateNotes(ref notes, grammar, NotesMode.DESC, commented, Distance.D100, "en", Direction.Left);
+
+            Assert.Equal(new[] { "right", "left_opens", "caution", "", "kay_long" }, notes);
+            Assert.All(notes.Where(n => n != ""), n => Assert.Contains(n + ".wav", lexicon.Keys));
+        }
+
         private static short[] Square(int count, int period)
         {
             return Enumerable.Range(0, count).Select(i => (short)(i == 0 ? 0 : i % period < period / 2 ? 8000 : -8000)).ToArray();
