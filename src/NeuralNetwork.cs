@@ -96,7 +96,7 @@ namespace Codriver
       {
         int floorIndex = (int)System.Math.Floor(a * step);
         int ceilIndex = floorIndex + 1;
-        if (ceilIndex >= valuesTrunc.Length - 1)
+        if (ceilIndex > valuesTrunc.Length - 1)
           ceilIndex = floorIndex;
         double floorInterpol = valuesTrunc[floorIndex];
         double ceilInterpol = valuesTrunc[ceilIndex];

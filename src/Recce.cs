@@ -553,6 +553,8 @@ namespace Codriver
                     fastLineCurvature = CompCurvature(fastLineCurvatureData, point, fastElapsedDistance, fastLineCurvature, heading);
                 }
 
+                reader.Close();
+
                 var fastLineLength = 0.0;
                 // The length is the entry distance of the last recorded curvature segment. With no
                 // segments it stays 0.
@@ -591,6 +593,11 @@ namespace Codriver
                     // Each corner is re-aligned within ±50 m of the global shift, over up to 1000
                     // m from its entry.
                     var cornerDelta = GetBestDelta(delta, corner.EntryElapsedDistance, end, 50, fastLineCurvatureData.TrackSegments);
+                    // 51 means the corner found no good match: its severity is left as it is.
+                    if (cornerDelta > 50)
+                    {
+                        continue;
+                    }
 
                     foreach (var trackSegment in fastLineCurvatureData.TrackSegments)
                     {
@@ -940,8 +947,9 @@ namespace Codriver
             // Only the horizontal X/Z components are used, so slope does not read as a turn.
             var cos = Segment.ScalarProductHorizontal(_segment0, _segment1)/(_segment0.HorizontalLenght*_segment1.HorizontalLenght);
             // Converts the angle between the segments into a scaled inverse radius. For example, a
-            // 90° bend over a 10 m segment gives 2/10 × tan 45° × 2750 = 550.
-            curvature = 2 / _segment1.Lenght * Math.Tan(Math.Acos(cos) / 2) * 2750;
+            // 90° bend over a 10 m segment gives 2/10 × tan 45° × 2750 = 550. On a straight,
+            // rounding can put the cosine just above 1, where Acos gives NaN, so it is kept at 1.
+            curvature = 2 / _segment1.Lenght * Math.Tan(Math.Acos(Math.Min(1, cos)) / 2) * 2750;
             // The sign of the horizontal cross product decides the direction. A negative value
             // makes the curvature negative.
             var product = _segment0.P.X*_segment1.P.Z - _segment0.P.Z*_segment1.P.X;
@@ -975,7 +983,8 @@ namespace Codriver
             var curvatures = curvatureData.TrackSegments;
             notesLine = new NotesLine();
 
-            // Index is the count of stored segments, so the last stored segment is at end - 1.
+            // Index is the slot of the last stored segment, so the walk starts one slot before
+            // it.
             var end = curvatureData.Index;
             var start = end - 1;
 
@@ -1054,12 +1063,13 @@ namespace Codriver
 
             var startHeading = curvatureData.TrackSegments[start].Heading;
             var endHeading = curvatureData.TrackSegments[end].Heading;
-            // Heading difference in degrees. Any value beyond ±180 is set to +180.
+            // Heading difference in degrees. A value beyond ±180 crossed the ±180 boundary and is
+            // brought back by a full turn, so 170 to -170 gives 20.
             var delta = endHeading - startHeading;
 
             if (Math.Abs(delta) > 180)
             {
-                delta = 180;
+                delta -= Math.Sign(delta) * 360;
             }
 
             // Half the turn angle in radians. For example, 90° gives cos(π/4) ≈ 0.707.

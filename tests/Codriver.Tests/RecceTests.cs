@@ -102,10 +102,51 @@ namespace Codriver.Tests
             Assert.True(corners[1].Severity < corners[3].Severity, corners[1].Severity + " " + corners[3].Severity);
         }
 
+        /// <summary>
+        /// A gentle right whose heading goes through 180 to -180 is a turn of about 60°, not
+        /// 180°: its angle keeps the cosine at the 0.5 bound instead of 0.
+        /// </summary>
+        [Fact]
+        public void ACornerThroughTheHeadingBoundaryKeepsItsAngle()
+        {
+            var route = Route(new[] { new[] { 150.0, 100 }, new[] { 60.0, 200 }, new[] { -90.0, 60 } });
+
+            var corners = DoRecce("recce_" + Guid.NewGuid().ToString("N"), route, false).NotesData.NotesLines.Where(l => l.NoteType == NoteType.Corner).ToList();
+
+            Assert.Equal(new[] { Direction.Right, Direction.Right, Direction.Left }, corners.Select(c => c.Direction).ToArray());
+            Assert.Equal(0.5, corners[1].CosAlpha);
+        }
+
         [Fact]
         public void OptimizationReadsTheFastLaneOfTheRoute()
         {
-            var route = Route(new[] { new[] { 90.0, 15 }, new[] { -90.0, 60 }, new[] { 90.0, 30 }, new[] { -120.0, 120 } });
+            var corners = new[] { new[] { 90.0, 15 }, new[] { -90.0, 60 }, new[] { 90.0, 30 }, new[] { -120.0, 120 } };
+            var texts = new List<string>();
+
+            var lines = Optimize(Route(corners), Route(corners), texts);
+
+            Assert.Contains(texts, t => t.Contains("Optimization in progress"));
+            Assert.DoesNotContain(texts, t => t.Contains("No optimization"));
+            var notes = lines.Where(l => l.NoteType == NoteType.Corner).ToList();
+            Assert.Equal(new[] { Direction.Right, Direction.Left, Direction.Right, Direction.Left }, notes.Select(c => c.Direction).ToArray());
+            Assert.True(notes[0].Severity < notes[2].Severity, notes[0].Severity + " " + notes[2].Severity);
+            Assert.True(notes[2].Severity < notes[1].Severity, notes[2].Severity + " " + notes[1].Severity);
+            Assert.True(notes[1].Severity < notes[3].Severity, notes[1].Severity + " " + notes[3].Severity);
+
+            // The fast line runs straight where the last corner is: that corner finds no match
+            // of its own and keeps the severity of the recce, not one read from another stretch.
+            var straight = new[] { corners[0], corners[1], corners[2], new[] { 0.0, 120 } };
+            notes = Optimize(Route(corners), Route(straight), texts).Where(l => l.NoteType == NoteType.Corner).ToList();
+            Assert.DoesNotContain(texts, t => t.Contains("No optimization"));
+            Assert.Equal(Severity.Fast, notes[3].Severity);
+        }
+
+        /// <summary>
+        /// A recce of the route with Optimization on, the game's fast_lane.ai made from the fast
+        /// line's route; the panel's messages are added to texts.
+        /// </summary>
+        private static List<NotesLine> Optimize(List<KeyValuePair<Point, int>> route, List<KeyValuePair<Point, int>> fastLine, List<string> texts)
+        {
             var track = "recce_" + Guid.NewGuid().ToString("N");
             var game = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             var ai = Path.Combine(game, "content", "tracks", track, "ai");
@@ -115,11 +156,11 @@ namespace Codriver.Tests
             using (var writer = new BinaryWriter(File.Create(Path.Combine(ai, "fast_lane.ai"))))
             {
                 writer.Write(new byte[36]);
-                for (var i = 0; i < route.Count; i += 4)
+                for (var i = 0; i < fastLine.Count; i += 4)
                 {
-                    writer.Write((float)route[i].Key.X);
-                    writer.Write((float)route[i].Key.Y);
-                    writer.Write((float)route[i].Key.Z);
+                    writer.Write((float)fastLine[i].Key.X);
+                    writer.Write((float)fastLine[i].Key.Y);
+                    writer.Write((float)fastLine[i].Key.Z);
                     writer.Write((float)(i * 0.25));
                     writer.Write(i / 4 + 1);
                 }
@@ -147,7 +188,6 @@ namespace Codriver.Tests
 
                 var lines = DoRecce(track, route, true).NotesData.NotesLines;
 
-                var texts = new List<string>();
                 try
                 {
                     var remote = new IPEndPoint(IPAddress.Any, 0);
@@ -160,13 +200,7 @@ namespace Codriver.Tests
                 {
                 }
 
-                Assert.Contains(texts, t => t.Contains("Optimization in progress"));
-                Assert.DoesNotContain(texts, t => t.Contains("No optimization"));
-                var corners = lines.Where(l => l.NoteType == NoteType.Corner).ToList();
-                Assert.Equal(new[] { Direction.Right, Direction.Left, Direction.Right, Direction.Left }, corners.Select(c => c.Direction).ToArray());
-                Assert.True(corners[0].Severity < corners[2].Severity, corners[0].Severity + " " + corners[2].Severity);
-                Assert.True(corners[2].Severity < corners[1].Severity, corners[2].Severity + " " + corners[1].Severity);
-                Assert.True(corners[1].Severity < corners[3].Severity, corners[1].Severity + " " + corners[3].Severity);
+                return lines;
             }
             finally
             {
