@@ -451,7 +451,7 @@ namespace Codriver
             _labelRec = new AcLabel(AcConnect, Name, "labelRec", "");
             _labelRec.SetPosition(x + 20 * size, y + 20 * size);
             _labelRec.SetFontColor(1, 0, 0, 0);
-            _labelStart.SetFontSize(20);
+            _labelRec.SetFontSize(20);
 
             x = 260 * size;
             y = 145 * size;
@@ -784,6 +784,7 @@ namespace Codriver
                         if (_recce.DoInitialize(CurrentPoint, _heading, _doRewrite, _doForceFastlane))
                         {
                             _doRewrite = false;
+                            _doForceFastlane = false;
                             Status = MainStatus.Recce;
                             sPreviousElapsedDistance = "";
                             _labelDisplay.SetText("RECORDING");
@@ -848,6 +849,10 @@ namespace Codriver
         private static void OnAcEventRaised(object sender, AcEventRaisedArgs e)
         {
             Monitor.Enter(Lock);
+            // The lock is released in the finally below even when a handler throws, so the main
+            // loop and the other callbacks go on.
+            try
+            {
             // answer for server request
             if (e.AcEvent.eventtype == 8) // application is started
             {
@@ -1440,7 +1445,11 @@ namespace Codriver
                     }
                 }
             }
-            Monitor.Exit(Lock);
+            }
+            finally
+            {
+                Monitor.Exit(Lock);
+            }
         }
 
         /// <summary>
@@ -1565,6 +1574,7 @@ namespace Codriver
                 }
                 catch (Exception)
                 {
+                    wc.Dispose();
                     return "";
                 }
             }
@@ -1604,7 +1614,13 @@ namespace Codriver
                 // CancelAsync from the stop button, the edit button or race end is only seen here,
                 // once per 50 ms sleep. RunWorkerAsync must not be called again before this
                 // return, or it throws because the worker is still busy.
-                if (RepeatButtonWorker.CancellationPending) return;
+                if (RepeatButtonWorker.CancellationPending)
+                {
+                    joystick.Unacquire();
+                    joystick.Dispose();
+                    directInput.Dispose();
+                    return;
+                }
                 // The button is read again on every pass, so a change made on the panel during a
                 // race takes effect within about 50 ms.
                 var repeatButton = AppSettings.GetRepeat();

@@ -82,7 +82,14 @@ namespace AcConnectLib
                 {
                     var bytes = _receiver.Receive(ref remote);
                     var acEvent = serializer.Deserialize<AcEvent>(Encoding.UTF8.GetString(bytes));
-                    if (AcEventRaised != null) AcEventRaised(this, new AcEventRaisedArgs(acEvent));
+                    // A handler that throws loses that event only; the next ones are still raised.
+                    try
+                    {
+                        if (AcEventRaised != null) AcEventRaised(this, new AcEventRaisedArgs(acEvent));
+                    }
+                    catch (Exception)
+                    {
+                    }
                 }
             }
             catch (SocketException)

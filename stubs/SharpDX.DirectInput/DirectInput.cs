@@ -59,5 +59,12 @@ namespace SharpDX.DirectInput
                 devices.Add(new DeviceInstance { InstanceGuid = WheelGuid });
             return devices;
         }
+
+        /// <summary>
+        /// Nothing is held, so nothing is released
+        /// </summary>
+        public void Dispose()
+        {
+        }
     }
 }

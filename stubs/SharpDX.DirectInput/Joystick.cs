@@ -55,6 +55,17 @@ namespace SharpDX.DirectInput
         }
 
         /// <summary>
+        /// Presses are no longer read; the file is only opened by Poll, so nothing is held
+        /// </summary>
+        public void Unacquire()
+        {
+        }
+
+        public void Dispose()
+        {
+        }
+
+        /// <summary>
         /// Reads the whole lines added since the last poll into the buffer
         /// </summary>
         public void Poll()

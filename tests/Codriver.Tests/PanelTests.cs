@@ -4,6 +4,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
 using AcConnectLib;
 using Xunit;
 
@@ -54,6 +55,14 @@ namespace Codriver.Tests
                     Assert.Equal("Count : 1", Press(game, receivePort, "buttonPlus"));
                     Assert.Equal("Count : 0", Press(game, receivePort, "buttonMin"));
                     Assert.Equal("Count : 0", Press(game, receivePort, "buttonMin"));
+
+                    // A new-session event without its separator throws in the handler: the next
+                    // press is still answered, and the lock is free for the main loop.
+                    Send(game, receivePort, "{\"eventtype\":6,\"trackconfiguration\":\"paneltrack\"}");
+                    Assert.Equal("Count : 1", Press(game, receivePort, "buttonPlus"));
+                    var programLock = Program.GetField("Lock", Flags).GetValue(null);
+                    Assert.True(Monitor.TryEnter(programLock, 1000));
+                    Monitor.Exit(programLock);
                 }
                 finally
                 {
