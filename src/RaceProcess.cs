@@ -566,6 +566,9 @@ namespace Codriver {
             else if (distance < _appSettings.MaxDist120) {
                 callDistance = Distance.D120;
             }
+            else if (distance < _appSettings.MaxDist130) {
+                callDistance = Distance.D130;
+            }
             else if (distance < _appSettings.MaxDist150) {
                 callDistance = Distance.D150;
             }

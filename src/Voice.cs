@@ -242,15 +242,15 @@ namespace Codriver
 		/// </summary>
 		public bool IsMessageQueueEmpty()
 		{
-			Monitor.Enter(Lock);
+			Monitor.Enter(_msgQueue);
 			if (!_isBusy && _msgQueue.Count == 0)
 			{
-				Monitor.Exit(Lock);
+				Monitor.Exit(_msgQueue);
 				return true;
 			}
 			else
 			{
-				Monitor.Exit(Lock);
+				Monitor.Exit(_msgQueue);
 				return false;
 			}
 		}
@@ -264,6 +264,9 @@ namespace Codriver
                 if (_msgQueue.Count > 0)
 				{
                     msg = _msgQueue.Dequeue();
+                    // Set under the queue's lock, so a poll never sees the message neither queued
+                    // nor playing.
+                    _isBusy = true;
 				}
 				else
 				{
@@ -376,6 +379,7 @@ namespace Codriver
 					new CSCore.Streams.EqFilterEntry(1, equalizerFilters[4]),
 					new CSCore.Streams.EqFilterEntry(1, equalizerFilters[5]),
 					new CSCore.Streams.EqFilterEntry(1, equalizerFilters[6]),
+					new CSCore.Streams.EqFilterEntry(1, equalizerFilters[7]),
 					new CSCore.Streams.EqFilterEntry(1, equalizerFilters[8]),
 					new CSCore.Streams.EqFilterEntry(1, equalizerFilters[9]),
 				};
@@ -383,7 +387,7 @@ namespace Codriver
 				writeableBufferingSource.Write(dataMerge, 0, dataMerge.Length);
 				CSCore.Streams.Equalizer equalizer;
 
-				// The 10-band equalizer is then given the nine filter entries below.
+				// The 10-band equalizer is then given the ten filter entries below.
 				writeableBufferingSource.AppendSource(CSCore.Streams.Equalizer.Create10BandEqualizer, out equalizer);
 
 				equalizer.SampleFilters = filters;
