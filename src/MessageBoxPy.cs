@@ -56,7 +56,7 @@ namespace Codriver
       _messageType = messageType;
       if (_labelMessageBox == null)
       {
-        _labelMessageBox = new AcLabel(acConnect, "appWindow", "labelMessageBox", "");
+        _labelMessageBox = new AcLabel(acConnect, Program.Name, "labelMessageBox", "");
         _labelMessageBox.SetPosition(x, y);
         _labelMessageBox.SetFontColor(1, 1, 1, 1);
         _labelMessageBox.SetFontSize(System.Convert.ToInt32(30 * scale));
@@ -65,7 +65,7 @@ namespace Codriver
 
         SetBackground(messageType);
 
-        _labelText = new AcLabel(acConnect, "appWindow", "labelPlus", msg);
+        _labelText = new AcLabel(acConnect, Program.Name, "labelPlus", msg);
         _labelText.SetPosition(x + 160 * scale, y + 10 * scale);
         _labelText.SetFontColor(1, 1, 1, 1);
         _labelText.SetFontSize(System.Convert.ToInt32(30 * scale));

@@ -103,15 +103,15 @@ namespace Codriver
         /// </summary>
         private static string _sElapsedTime;
         /// <summary>
-        /// gPsitionX
+        /// Position X from the game-side app's ping
         /// </summary>
         private static double _posX = 0;
         /// <summary>
-        /// gPsitionY
+        /// Position Y from the game-side app's ping
         /// </summary>
         private static double _posY = 0;
         /// <summary>
-        /// gPsitionZ
+        /// Position Z from the game-side app's ping
         /// </summary>
         private static double _posZ = 0;
         /// <summary>
@@ -616,7 +616,7 @@ namespace Codriver
                         // _startTime. Otherwise the race starts at once from now.
                         if (startTimeSetOnline)
                         {
-                            var acData = new AcData {method = 100, control = Name};
+                            var acData = new AcData {method = (int)AcMethod.StartTime, control = Name};
                             // The order of these seven ints is fixed: year, month, day, hour,
                             // minute, second, clock position. The receiving side reads them by
                             // position.
@@ -854,13 +854,13 @@ namespace Codriver
             try
             {
             // answer for server request
-            if (e.AcEvent.eventtype == 8) // application is started
+            if (e.AcEvent.eventtype == (int)EventType.On30Seconds)
             {
                 // Events 8, 9, 10 and 11 each send one countdown prompt to the voice: 30, 15, 10
                 // and 5 seconds.
                 _voice.SendMessage("30seconds");
             }
-            else if (e.AcEvent.eventtype == 12) // ping_py
+            else if (e.AcEvent.eventtype == (int)EventType.OnPosition) // ping_py
             {
                 _posX = e.AcEvent.posX;
                 _posY = e.AcEvent.posY;
@@ -868,19 +868,19 @@ namespace Codriver
                 _speed = e.AcEvent.speed;
                 _isLoadedPy = true;
             }
-            else if (e.AcEvent.eventtype == 9)
+            else if (e.AcEvent.eventtype == (int)EventType.On15Seconds)
             {
                 _voice.SendMessage("15seconds");
             }
-            else if (e.AcEvent.eventtype == 10)
+            else if (e.AcEvent.eventtype == (int)EventType.On10Seconds)
             {
                 _voice.SendMessage("10seconds");
             }
-            else if (e.AcEvent.eventtype == 11)
+            else if (e.AcEvent.eventtype == (int)EventType.On5Seconds)
             {
                 _voice.SendMessage("5seconds");
             }
-            else if (e.AcEvent.eventtype == 7)
+            else if (e.AcEvent.eventtype == (int)EventType.OnFalseStart)
             {
                 // The main loop reacts to this status on its next pass: it restarts the race clock
                 // and drops best-time candidacy.
@@ -888,8 +888,8 @@ namespace Codriver
             }
 
             // standard events
-            else if (e.AcEvent.eventtype == 4 || e.AcEvent.eventtype == 1) { }
-            else if (e.AcEvent.eventtype == 6) // new session
+            else if (e.AcEvent.eventtype == (int)EventType.OnAppInitialized || e.AcEvent.eventtype == (int)EventType.OnAppActivated) { }
+            else if (e.AcEvent.eventtype == (int)EventType.OnGetTrackConfiguration) // new session
             {
                 // The configuration string is expected as "configuration/track". The first part
                 // becomes the configuration and the second the track, with the "simtraxx_" prefix
@@ -900,8 +900,8 @@ namespace Codriver
                 // must match what the recce wrote.
                 _track = value[1].Replace("simtraxx_", "");
             }
-            else if (e.AcEvent.eventtype == 5) { }
-            else if (e.AcEvent.eventtype == 3) // object pressed
+            else if (e.AcEvent.eventtype == (int)EventType.OnShutdown) { }
+            else if (e.AcEvent.eventtype == (int)EventType.OnButtonClick) // object pressed
             {
                 // button edit
                 if (e.AcEvent.button == "buttonEdit")
@@ -954,7 +954,6 @@ namespace Codriver
 
                             // new grammar load
                             _grammar = new Grammar();
-                            var grammarFile = Directory.GetGrammar();
                             Grammar.Load(_grammar, AppSettings.Language);
                             Grammar.CreateTerminology(_grammar, AppSettings.Language, AppSettings.NotesMode);
                         }
@@ -1079,7 +1078,7 @@ namespace Codriver
                 if ((Status == MainStatus.Countdown || Status == MainStatus.Race || Status == MainStatus.FalseStart || Status == MainStatus.Wait) && e.AcEvent.button == "buttonStop")
                 {
                     Status = MainStatus.Wait;
-                    var acData = new AcData {method = 101, control = Name};
+                    var acData = new AcData {method = (int)AcMethod.StopTime, control = Name};
                     AcConnect.Send(acData);
                 }
 
@@ -1155,7 +1154,6 @@ namespace Codriver
                         }
                         _labelDisplay.SetText(String.Format("Lang : {0}", AppSettings.Language));
                         _grammar = new Grammar();
-                        var grammarFile = Directory.GetGrammar();
                         Grammar.Load(_grammar, AppSettings.Language);
                         Grammar.CreateTerminology(_grammar, AppSettings.Language, AppSettings.NotesMode);
                     }
@@ -1506,13 +1504,13 @@ namespace Codriver
                 // This stays false until the next ping arrives, so coordinates from before the
                 // replay started are never used.
                 _isLoadedPy = false;
-                var acData = new AcData { method = 102, control = Name };
+                var acData = new AcData { method = (int)AcMethod.ReplayOn, control = Name };
                 AcConnect.Send(acData);
             }
             else if (_acStatus != AcStatus.AcReplay && _isAcReplay) // cas ac replay off
             {
                 _isAcReplay = false;
-                var acData = new AcData { method = 103, control = Name };
+                var acData = new AcData { method = (int)AcMethod.ReplayOff, control = Name };
                 AcConnect.Send(acData);
             }
 
