@@ -383,9 +383,8 @@ namespace Codriver
             _notesDataset.NotesData.NotesLines.Add(newNotesLine1);
             _network.Close();
 
-            // Ends up as 6. It is the radius allowance used in the formula below.
-            var mediumSeverity = 8.0;
-            mediumSeverity -= 2;
+            // The radius allowance used in the formula below.
+            var mediumSeverity = 6.0;
 
             // The fast-lane refinement replaces the angle-based correction. The two are never both
             // applied.
@@ -451,12 +450,12 @@ namespace Codriver
 
                 // The pair is bracketed when the next corner's severity value is lower by at least
                 // the parenthesis factor, their gap is under the bracketing distance, and the
-                // corner's length value is under 5.
+                // corner is shorter than VLong.
                 if (corner1.NoteType == NoteType.Corner && 
                     corner.NoteType == NoteType.Corner && 
                     ((int)corner.Severity - (int)corner1.Severity >= _appSettings.ParenthesisSeverityFactor) && 
                     corner1.EntryElapsedDistance - corner.ExitElapsedDistance < _appSettings.BracketingDistance && 
-                    (int)corner.CornerLength < 5)
+                    corner.CornerLength < CornerLength.VLong)
                 {
                     // If this corner already closes a bracket, it passes the close mark on instead
                     // of opening a new bracket, so a chain has only one opening.
@@ -648,9 +647,9 @@ namespace Codriver
             // the new value is higher.
             Severity newSeverity;
 
-            // Flat is given only to corners whose length value is 2 or less. Longer ones fall
-            // through to VeryFast.
-            if (maxCurvature < _appSettings.SteeringSeverity7 && (int)corner.CornerLength <= 2)
+            // Flat is given only to corners of Normal length or less. Longer ones fall through to
+            // VeryFast.
+            if (maxCurvature < _appSettings.SteeringSeverity7 && corner.CornerLength <= CornerLength.Normal)
             {
                 newSeverity = Severity.Flat;
             }
@@ -658,11 +657,11 @@ namespace Codriver
             {
                 newSeverity = Severity.VeryFast;
             }
-            else if ((int)corner.CornerLength >= 2 && maxCurvature < _appSettings.SteeringSeverity6 * 1.1)
+            else if (corner.CornerLength >= CornerLength.Normal && maxCurvature < _appSettings.SteeringSeverity6 * 1.1)
             {
                 newSeverity = Severity.FastPlus;
             }
-            else if ((int)corner.CornerLength >= 2 && maxCurvature < _appSettings.SteeringSeverity5 * 0.9)
+            else if (corner.CornerLength >= CornerLength.Normal && maxCurvature < _appSettings.SteeringSeverity5 * 0.9)
             {
                 newSeverity = Severity.Fast;
             }
@@ -670,11 +669,11 @@ namespace Codriver
             {
                 newSeverity = Severity.FastMinus;
             }
-            else if ((int)corner.CornerLength >= 2 && maxCurvature < _appSettings.SteeringSeverity5 * 1.1)
+            else if (corner.CornerLength >= CornerLength.Normal && maxCurvature < _appSettings.SteeringSeverity5 * 1.1)
             {
                 newSeverity = Severity.MiddlePlus;
             }
-            else if ((int)corner.CornerLength >= 2 && maxCurvature < _appSettings.SteeringSeverity4 * 0.9)
+            else if (corner.CornerLength >= CornerLength.Normal && maxCurvature < _appSettings.SteeringSeverity4 * 0.9)
             {
                 newSeverity = Severity.Middle;
             }
@@ -682,11 +681,11 @@ namespace Codriver
             {
                 newSeverity = Severity.MiddleMinus;
             }
-            else if ((int)corner.CornerLength >= 2 && maxCurvature < _appSettings.SteeringSeverity4 * 1.1)
+            else if (corner.CornerLength >= CornerLength.Normal && maxCurvature < _appSettings.SteeringSeverity4 * 1.1)
             {
                 newSeverity = Severity.KayPlus;
             }
-            else if ((int)corner.CornerLength >= 2 && maxCurvature < _appSettings.SteeringSeverity3 * 0.9)
+            else if (corner.CornerLength >= CornerLength.Normal && maxCurvature < _appSettings.SteeringSeverity3 * 0.9)
             {
                 newSeverity = Severity.Kay;
             }
@@ -694,11 +693,11 @@ namespace Codriver
             {
                 newSeverity = Severity.KayMinus;
             }
-            else if ((int)corner.CornerLength >= 2 && maxCurvature < _appSettings.SteeringSeverity3 * 1.1)
+            else if (corner.CornerLength >= CornerLength.Normal && maxCurvature < _appSettings.SteeringSeverity3 * 1.1)
             {
                 newSeverity = Severity.BadPlus;
             }
-            else if ((int)corner.CornerLength >= 2 && maxCurvature < _appSettings.SteeringSeverity2 * 0.9)
+            else if (corner.CornerLength >= CornerLength.Normal && maxCurvature < _appSettings.SteeringSeverity2 * 0.9)
             {
                 newSeverity = Severity.Bad;
             }
@@ -706,11 +705,11 @@ namespace Codriver
             {
                 newSeverity = Severity.BadMinus;
             }
-            else if ((int)corner.CornerLength >= 2 && maxCurvature < _appSettings.SteeringSeverity2 * 1.1)
+            else if (corner.CornerLength >= CornerLength.Normal && maxCurvature < _appSettings.SteeringSeverity2 * 1.1)
             {
                 newSeverity = Severity.HairpinPlus;
             }
-            else if ((int)corner.CornerLength >= 2 && maxCurvature < _appSettings.SteeringSeverity1 * 0.9)
+            else if (corner.CornerLength >= CornerLength.Normal && maxCurvature < _appSettings.SteeringSeverity1 * 0.9)
             {
                 newSeverity = Severity.Hairpin;
             }
@@ -724,7 +723,7 @@ namespace Codriver
             }
 
             // The severity value is only ever raised, so repeated calls keep the highest result.
-            if ((int)corner.Severity < (int) newSeverity)
+            if (corner.Severity < newSeverity)
             {
                 corner.Severity = newSeverity;
             }
@@ -891,13 +890,13 @@ namespace Codriver
         public double CompCurvature(TrackCurvatureData trackCurvatureData, Point point, double elapsedDistance, double curvature, int heading)
         {
             // Fractional sample distances are rounded to whole metres here.
-            var strSampleDistance = Convert.ToInt32(_appSettings.SampleDistance);
+            var sampleDistance = Convert.ToInt32(_appSettings.SampleDistance);
             // First phase: wait until the car is a full sample distance from the start, then fix
             // the first segment. A zero-curvature entry at distance 0 anchors the data.
             if (_segment0.IsDisabled)
             {
                 var testStart = Utility.CompDistance(_segment0.P1, point);
-                if (testStart > strSampleDistance)
+                if (testStart > sampleDistance)
                 {
                     _segment0 = new Segment(_segment0.P1, point, elapsedDistance);
 
@@ -908,7 +907,6 @@ namespace Codriver
                         EntryPoint = new Point(point)
                     };
 
-                    trackSegment.EntryPoint = new Point(point);
                     trackCurvatureData.Add(trackSegment);
                 }
 
@@ -921,7 +919,7 @@ namespace Codriver
             if (_segment1.IsDisabled)
             {
                 var testStart = Utility.CompDistance(point, _segment0.P2);
-                if (testStart > strSampleDistance)
+                if (testStart > sampleDistance)
                 {
                     _segment1 = new Segment(_segment0.P2, point, elapsedDistance);
                 }
@@ -935,7 +933,7 @@ namespace Codriver
             var test = Utility.CompDistance(point, _segment1.P2);
             // Samples closer than one sample distance leave the segments alone and return the last
             // curvature unchanged.
-            if (test < strSampleDistance)
+            if (test < sampleDistance)
             {
                 return curvature;
             }
@@ -1143,9 +1141,9 @@ namespace Codriver
             {
                 if (localLength < shortLength)
                 {
-                    // A short corner with a severity value of 18 or more becomes Flat and returns
-                    // before profiling.
-                    if ((int)notesLine.Severity < 18)
+                    // A short corner of VeryFast or above becomes Flat and returns before
+                    // profiling.
+                    if (notesLine.Severity < Severity.VeryFast)
                     {
                         notesLine.CornerLength = CornerLength.Short;
                     }
@@ -1181,16 +1179,14 @@ namespace Codriver
             }
 
             // A long Flat corner is upgraded to VeryFastPlus.
-            if ((int)notesLine.CornerLength > 2 && notesLine.Severity == Severity.Flat)
+            if (notesLine.CornerLength > CornerLength.Normal && notesLine.Severity == Severity.Flat)
             {
                 notesLine.Severity = Severity.VeryFastPlus;
             }
 
-            // Only corners with a length value above 2 are passed to the network for a shape
-            // profile.
-            if ((int)notesLine.CornerLength > 2)
+            // Only corners longer than Normal are passed to the network for a shape profile.
+            if (notesLine.CornerLength > CornerLength.Normal)
             {
-                var neuralNetCompatibleCurvatures = new double[_network.Network.InputCount];
                 var curvaturesText = "";
                 foreach (var c in cornerCurvatures)
                 {
@@ -1199,7 +1195,7 @@ namespace Codriver
                 // The text is the same semicolon-separated absolute curvatures stored in
                 // Curvatures below, then normalized to the network's input count.
                 curvaturesText = curvaturesText.TrimEnd(';');
-                neuralNetCompatibleCurvatures = NeuralNetwork.NormalizeCurvatures(curvaturesText, _network.Network.InputCount);
+                var neuralNetCompatibleCurvatures = NeuralNetwork.NormalizeCurvatures(curvaturesText, _network.Network.InputCount);
 
                 var neural = _network.Compute(neuralNetCompatibleCurvatures);
                 switch (neural)
@@ -1314,23 +1310,23 @@ namespace Codriver
                             {
                                 notesLine.CornerProfile = CornerProfile.Tightens0;
                             }
-                            else if ((int) notesLine.Severity <= 3)
+                            else if (notesLine.Severity <= Severity.Hairpin)
                             {
                                 notesLine.CornerProfile = CornerProfile.Tightens1;
                             }
-                            else if ((int) notesLine.Severity <= 6)
+                            else if (notesLine.Severity <= Severity.Bad)
                             {
                                 notesLine.CornerProfile = CornerProfile.Tightens2;
                             }
-                            else if ((int) notesLine.Severity <= 9)
+                            else if (notesLine.Severity <= Severity.Kay)
                             {
                                 notesLine.CornerProfile = CornerProfile.Tightens3;
                             }
-                            else if ((int) notesLine.Severity <= 12)
+                            else if (notesLine.Severity <= Severity.Middle)
                             {
                                 notesLine.CornerProfile = CornerProfile.Tightens4;
                             }
-                            else if((int) notesLine.Severity <= 15)
+                            else if (notesLine.Severity <= Severity.Fast)
                             {
                                 notesLine.CornerProfile = CornerProfile.Tightens5;
                             }
@@ -1347,12 +1343,11 @@ namespace Codriver
             // entry to exit.
             foreach (var c in cornerCurvatures)
             {
-                var cc = c;
                 if (notesLine.Curvatures != "")
                 {
                     notesLine.Curvatures += ";";
                 }
-                notesLine.Curvatures += String.Format("{0:0}", Math.Abs(cc));
+                notesLine.Curvatures += String.Format("{0:0}", Math.Abs(c));
             }
             return true;
         }
