@@ -943,11 +943,11 @@ namespace Codriver
             _segment0 = new Segment(_segment1);
             _segment1 = new Segment(_segment1.P2, point, elapsedDistance);
             // Only the horizontal X/Z components are used, so slope does not read as a turn.
-            var cos = Segment.ScalarProductHorizontal(_segment0, _segment1)/(_segment0.HorizontalLenght*_segment1.HorizontalLenght);
+            var cos = Segment.ScalarProductHorizontal(_segment0, _segment1)/(_segment0.HorizontalLength*_segment1.HorizontalLength);
             // Converts the angle between the segments into a scaled inverse radius. For example, a
             // 90° bend over a 10 m segment gives 2/10 × tan 45° × 2750 = 550. On a straight,
             // rounding can put the cosine just above 1, where Acos gives NaN, so it is kept at 1.
-            curvature = 2 / _segment1.Lenght * Math.Tan(Math.Acos(Math.Min(1, cos)) / 2) * 2750;
+            curvature = 2 / _segment1.Length * Math.Tan(Math.Acos(Math.Min(1, cos)) / 2) * 2750;
             // The sign of the horizontal cross product decides the direction. A negative value
             // makes the curvature negative.
             var product = _segment0.P.X*_segment1.P.Z - _segment0.P.Z*_segment1.P.X;

@@ -18,7 +18,7 @@ namespace Codriver
         public Point P2;
 
         /// <summary>
-        /// Point projection.
+        /// Direction vector from P1 to P2.
         /// </summary>
         public Point P;
 
@@ -28,14 +28,14 @@ namespace Codriver
         public bool IsDisabled;
 
         /// <summary>
-        /// Lenght.
+        /// Length.
         /// </summary>
-        public double Lenght;
+        public double Length;
 
         /// <summary>
-        /// Horizontal lenght (x, z).
+        /// Horizontal length (x, z).
         /// </summary>
-        public double HorizontalLenght;
+        public double HorizontalLength;
 
         /// <summary>
         /// Elapsed distance.
@@ -57,10 +57,10 @@ namespace Codriver
             P2 = new Point(p2);
             // P is the direction vector from p1 to p2, not a point on the track.
             P = new Point(p2.X-p1.X, p2.Y-p1.Y, p2.Z-p1.Z);
-            Lenght = Math.Sqrt(P.X * P.X + P.Y * P.Y + P.Z * P.Z);
+            Length = Math.Sqrt(P.X * P.X + P.Y * P.Y + P.Z * P.Z);
             // The horizontal length ignores Y, matching ScalarProductHorizontal, so the angle in
             // CompCurvature lies in the X/Z plane.
-            HorizontalLenght = Math.Sqrt(P.X*P.X+ P.Z*P.Z);
+            HorizontalLength = Math.Sqrt(P.X*P.X+ P.Z*P.Z);
         }
 
         /// <summary>
@@ -75,8 +75,8 @@ namespace Codriver
             P1 = new Point(segment.P1);
             P2 = new Point(segment.P2);
             P = new Point(segment.P);
-            Lenght = segment.Lenght;
-            HorizontalLenght = segment.HorizontalLenght;
+            Length = segment.Length;
+            HorizontalLength = segment.HorizontalLength;
             ElapsedDistance = segment.ElapsedDistance;
         }
 
