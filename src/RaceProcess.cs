@@ -50,7 +50,7 @@ namespace Codriver {
         private double _maxSpeedCorner5;
         private double _maxSpeedCorner6;
         private double _brakingInertiaFactor;
-        private double _brackingAnticipation;
+        private double _brakingAnticipation;
         private double _brakingCallSpeedLimit;
 
         private NotesLine _brakingCorner;
@@ -58,14 +58,14 @@ namespace Codriver {
         private readonly Voice _voice;
         private DataDirectory _directory = new DataDirectory();
 
-        public RaceProcess(AppSettings parm, Grammar grammar, string language, NotesMode notesMode, Voice voice, string trackName, int heading, string trackConfiguration) {
+        public RaceProcess(AppSettings appSettings, Grammar grammar, string language, NotesMode notesMode, Voice voice, string trackName, int heading, string trackConfiguration) {
             _isFinishNotified = false;
             _grammar = grammar;
             _language = language;
             _notesMode = notesMode;
             _trackConfiguration = trackConfiguration;
             _heading = heading;
-            _appSettings = parm;
+            _appSettings = appSettings;
             _voice = voice;
             _trackName = trackName;
             _idx = -1;
@@ -94,10 +94,10 @@ namespace Codriver {
 
             string notesFileName = _directory.GetTracks() + _trackName + _trackConfiguration + ".xml";
             if (!File.Exists(notesFileName)) {
-                string notesFileName2 = _directory.GetInstall() + _trackName + _trackConfiguration + ".xml";
-                if (File.Exists(notesFileName2))
+                string installNotesFileName = _directory.GetInstall() + _trackName + _trackConfiguration + ".xml";
+                if (File.Exists(installNotesFileName))
                 {
-                    File.Copy(notesFileName2, notesFileName);
+                    File.Copy(installNotesFileName, notesFileName);
                 }
                 else
                 {
@@ -163,7 +163,7 @@ namespace Codriver {
                 _maxSpeedCorner5 = _appSettings.MaxSpeedCorner5Tarmac;
                 _maxSpeedCorner6 = _appSettings.MaxSpeedCorner6Tarmac;
                 _brakingInertiaFactor = _appSettings.BrakingInertiaFactorTarmac;
-                _brackingAnticipation = _appSettings.BrackingAnticipationTarmac;
+                _brakingAnticipation = _appSettings.BrackingAnticipationTarmac;
                 _brakingCallSpeedLimit = _appSettings.BrakingCallSpeedLimitTarmac;
             }
             else {
@@ -174,7 +174,7 @@ namespace Codriver {
                 _maxSpeedCorner5 = _appSettings.MaxSpeedCorner5Dirt;
                 _maxSpeedCorner6 = _appSettings.MaxSpeedCorner6Dirt;
                 _brakingInertiaFactor = _appSettings.BrakingInertiaFactorDirt;
-                _brackingAnticipation = _appSettings.BrackingAnticipationDirt;
+                _brakingAnticipation = _appSettings.BrackingAnticipationDirt;
                 _brakingCallSpeedLimit = _appSettings.BrakingCallSpeedLimitDirt;
             }
 
@@ -390,7 +390,7 @@ namespace Codriver {
                     double coefBraking = speed*speed - maxSpeed*maxSpeed;
                     // With speed 120, limit 80 and inertia 1, (14400-6400)/100 = 80, plus
                     // 120*0.28*anticipation for reaction.
-                    double braking = coefBraking/100*_brakingInertiaFactor + speed*0.28*_brackingAnticipation;
+                    double braking = coefBraking/100*_brakingInertiaFactor + speed*0.28*_brakingAnticipation;
                     if (distanceBraking < braking && _brakingReference != _brakingCorner.BrakingRefDistance) {
                         _brakingReference = _brakingCorner.BrakingRefDistance;
                         _isBraking = true;
@@ -434,11 +434,11 @@ namespace Codriver {
 
         public double SynchronizeDistance(double elapsedDistance, Point point) {
             _isSynch = false;
-            double eD = elapsedDistance;
+            double synchronizedDistance = elapsedDistance;
             // The lookahead reads _synchroPoint + 2, so the last two points can't be checked and
             // the distance is only carried forward near the end.
             if (_synchroPoint > _notesDataset.TrackData.TrackPoints.LongLength - 3) {
-                return eD;
+                return synchronizedDistance;
             }
             Point point0 = new Point(_notesDataset.TrackData.TrackPoints[_synchroPoint].Point);
             Point point1 = new Point(_notesDataset.TrackData.TrackPoints[_synchroPoint + 1].Point);
@@ -452,26 +452,26 @@ namespace Codriver {
             if (((distCur + distNext) < _synchThreshold) || (((distCur + distNext) < (distNext + distNext2)) && ((distCur + distNext) < _synchThreshold*3))) {
                 //we continue, we are correct
                 _isSynch = true;
-                return eD;
+                return synchronizedDistance;
             }
             // The next pair is close enough (under 45), so step one point forward and put the car
             // in that segment in proportion to distNext.
             if ((distNext + distNext2) < (_synchThreshold*3)) {
                 //we go forward, quite probably missed the exact next point
                 _synchroPoint++;
-                eD = _notesDataset.TrackData.TrackPoints[_synchroPoint].ElapsedDistance;
+                synchronizedDistance = _notesDataset.TrackData.TrackPoints[_synchroPoint].ElapsedDistance;
                 // With distNext 3 and distNext2 7, this adds 10*3/10 = 3 to the point's elapsed
                 // distance; the 10 is a fixed step, not read from the track data.
-                eD += 10*(distNext/(distNext + distNext2));
+                synchronizedDistance += 10*(distNext/(distNext + distNext2));
                 _isSynch = true;
-                return eD;
+                return synchronizedDistance;
             }
 
             //if those 2 conditions are met; we have just lost synchro; we try to find the nearest point on the map,
             //wathever the distance to current point
-            eD = ResetSynchronization(point);
+            synchronizedDistance = ResetSynchronization(point);
             _isSynch = false;
-            return eD;
+            return synchronizedDistance;
         }
 
         /// <summary>
