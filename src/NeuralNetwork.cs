@@ -29,15 +29,15 @@ namespace Codriver
       _inputNumber = Network.InputCount;
     }
 
-    public NeuralNetwork(int inputNumber, int outputNumber, int hidenNumber)
+    public NeuralNetwork(int inputNumber, int outputNumber, int hiddenNumber)
     {
       _inputNumber = inputNumber;
       _outputNumber = outputNumber;
-      _middleNumber = hidenNumber;
+      _middleNumber = hiddenNumber;
 
       Network = new BasicNetwork();
       Network.AddLayer(new BasicLayer(new ActivationTANH(), true, inputNumber));
-      Network.AddLayer(new BasicLayer(new ActivationTANH(), true, hidenNumber));
+      Network.AddLayer(new BasicLayer(new ActivationTANH(), true, hiddenNumber));
       Network.AddLayer(new BasicLayer(new ActivationTANH(), false, outputNumber));
       Network.Structure.FinalizeStructure();
       Network.Reset();
@@ -47,8 +47,8 @@ namespace Codriver
     {
       IMLData data = new BasicMLData(input, true);
       IMLData output = Network.Compute(data);
-      Equilateral eg = new Equilateral(_outputNumber + 1, -1, 1);
-      int choice = eg.Decode(output);
+      Equilateral equilateral = new Equilateral(_outputNumber + 1, -1, 1);
+      int choice = equilateral.Decode(output);
       return choice;
     }
 
@@ -63,7 +63,7 @@ namespace Codriver
       string[] allValues = inputString.Split(';');
       double[] values = new double[allValues.Length];
 
-      double cpt = 0;
+      double count = 0;
       double sum = 0;
       double max = 0;
 
@@ -72,14 +72,14 @@ namespace Codriver
       {
         values[i] = System.Convert.ToDouble(allValues[i]);
         sum += values[i];
-        cpt++;
+        count++;
         max = System.Math.Max(values[i], max);
       }
 
-      sum = sum / cpt;
+      sum = sum / count;
 
       
-      double minusOne = ((cpt - 4) / inputNumber) - 1;
+      double minusOne = ((count - 4) / inputNumber) - 1;
       inputs[0] = minusOne;
 
       double[] valuesTrunc = new double[values.Length];
