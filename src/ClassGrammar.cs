@@ -406,7 +406,7 @@ namespace Codriver
                     {
                         // GetTexts removes items from the list it is given, so each phrase gets a
                         // fresh list.
-                        List<string> gens = ((IEnumerable<string>)gen.Split('+')).ToList();
+                        List<string> gens = gen.Split('+').ToList();
                         List<string> texts = Grammar.GetTexts(gens, rule);
                         // Keying by the trimmed text collapses identical phrases that come from
                         // different rules.
@@ -534,8 +534,7 @@ namespace Codriver
                     string nameAndFormat = kvp.Value.Replace(' ', '_').Replace('.', '_');
                     string name = string.Format("{0}.wav", nameAndFormat);
 
-                    string voiceCommand = kvp.Value;
-                    try { lexicon.Add(name, voiceCommand); }
+                    try { lexicon.Add(name, kvp.Value); }
                     catch (Exception e) { }
 
                 }
@@ -555,8 +554,7 @@ namespace Codriver
                     string nameAndFormat = kvp.Value.Replace(' ', '_');
                     string name = string.Format("{0}.wav", nameAndFormat);
 
-                    string voiceCommand = kvp.Value;
-                    try { lexicon.Add(name, voiceCommand); }
+                    try { lexicon.Add(name, kvp.Value); }
                     catch (Exception e) { }
                 }
             }
@@ -571,8 +569,7 @@ namespace Codriver
                     string nameAndFormat = kvp.Value.Replace(' ', '_');
                     string name = string.Format("{0}.wav", nameAndFormat);
 
-                    string voiceCommand = kvp.Value;
-                    try { lexicon.Add(name, voiceCommand); }
+                    try { lexicon.Add(name, kvp.Value); }
                     catch (Exception e) { }
                 }
             }
@@ -587,8 +584,7 @@ namespace Codriver
                     string nameAndFormat = kvp.Value.Replace(' ', '_');
                     string name = string.Format("{0}.wav", nameAndFormat);
 
-                    string voiceCommand = kvp.Value;
-                    try { lexicon.Add(name, voiceCommand); }
+                    try { lexicon.Add(name, kvp.Value); }
                     catch (Exception e) { }
                 }
             }
@@ -603,8 +599,7 @@ namespace Codriver
                     string nameAndFormat = kvp.Value.Replace(' ', '_');
                     string name = string.Format("{0}.wav", nameAndFormat);
 
-                    string voiceCommand = kvp.Value;
-                    try { lexicon.Add(name, voiceCommand); }
+                    try { lexicon.Add(name, kvp.Value); }
                     catch (Exception e) { }
                 }
             }
@@ -619,8 +614,7 @@ namespace Codriver
                     string nameAndFormat = kvp.Value.Replace(' ', '_');
                     string name = string.Format("{0}.wav", nameAndFormat);
 
-                    string voiceCommand = kvp.Value;
-                    try { lexicon.Add(name, voiceCommand); }
+                    try { lexicon.Add(name, kvp.Value); }
                     catch (Exception e) { }
                 }
             }
