@@ -124,8 +124,8 @@ namespace Codriver
 
 			// The playback thread is never marked as a background thread, so it keeps running
 			// until a "close" message arrives.
-			Thread T = new Thread(Worker);
-			T.Start();
+			Thread workerThread = new Thread(Worker);
+			workerThread.Start();
 		}
 
 		public void SendMessage(string[] msg)
