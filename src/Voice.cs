@@ -277,8 +277,7 @@ namespace Codriver
 				}
                 Monitor.Exit(_msgQueue);
 
-				bool isPlayOk = Play(msg);
-				if (isPlayOk == false)
+				if (!Play(msg))
 				{
 					// Play returns false only for "close", which ends this thread.
 					break;
